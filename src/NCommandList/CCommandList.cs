@@ -1,0 +1,102 @@
+namespace NCommandList;
+
+using System;
+using System.Collections;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Keeps commands as strings; after Dispose the list is null, so AddCommand(string) and ClearList
+/// fail while AddCommand(string, string) adds nothing.
+/// </summary>
+public class CCommandList : IDisposable
+{
+    private bool disposed;
+
+    private ArrayList commandList;
+
+    public CCommandList()
+    {
+        commandList = new ArrayList();
+        disposed = false;
+    }
+
+    /// <summary>
+    /// The disposed flag makes a second call a no-op instead of clearing a null list.
+    /// </summary>
+    private void ReleaseCommands()
+    {
+        if (!disposed)
+        {
+            commandList.Clear();
+            commandList = null;
+            disposed = true;
+        }
+
+        GC.SuppressFinalize(this);
+    }
+
+    public void AddCommand(string aCommandWithParameter)
+    {
+        commandList.Add(aCommandWithParameter);
+        GC.KeepAlive(this);
+    }
+
+    public void AddCommand(string aCommand, string aParameter)
+    {
+        string value = "";
+        // With "Go" and "home" this stores "Go=home"; an empty parameter still leaves the trailing
+        // "=".
+        value = value + aCommand + "=" + aParameter;
+        commandList?.Add(value);
+        GC.KeepAlive(this);
+    }
+
+    public void AddCommandList(ArrayList aArrayList)
+    {
+        // The caller's list is kept by reference, not copied, so later changes on either side are
+        // shared.
+        commandList = aArrayList;
+    }
+
+    public ArrayList GetCommandList()
+    {
+        return commandList;
+    }
+
+    /// <summary>
+    /// Returns 0 when the list is cleared and -1 when clearing throws, for example after Dispose.
+    /// </summary>
+    public int ClearList()
+    {
+        int result;
+        try
+        {
+            commandList.Clear();
+            int num = 0;
+            result = num;
+        }
+        catch (Exception)
+        {
+            int num = -1;
+            result = num;
+        }
+
+        GC.KeepAlive(this);
+        return result;
+    }
+
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+        if (disposing)
+        {
+            ReleaseCommands();
+        }
+    }
+
+    public void Dispose()
+    {
+        Dispose(true);
+        GC.SuppressFinalize(this);
+        GC.KeepAlive(this);
+    }
+}
