@@ -601,7 +601,7 @@ namespace Receiver
 								frameHeader = part;
 							}
 							WriteLog("Addframe:" + frameURL + " " + frameName + " " + framePostData + " " + frameHeader);
-							frameList.AddFrame(frameURL, frameName, framePostData, frameHeader);
+							frameList.AddFrame(frameName, frameURL, framePostData, frameHeader);
 						}
 						else if(command.CompareTo("GOTOURL") == 0)
 						{
