@@ -1,7 +1,12 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection.PortableExecutable;
 using System.Text;
 using System.Threading;
+using Receiver;
 using Xunit;
 
 /// <summary>Jobs J4 to J11: the console's messages as the connection hands them to the receiver.</summary>
@@ -182,5 +187,40 @@ public class MessageTests
         Assert.Contains("<img src=\"res://Receiver.dll/JPG/109\"", html);
         Assert.Contains("<a href=\"http://a.com/?x=1&amp;y=2\">http://a.com/?x=1&amp;y=2</a>", html);
         Assert.Contains("<a href=\"http://b.com\">http://b.com</a>", html);
+    }
+
+    [Fact]
+    public void BannersAreResourcesOfReceiverDll()
+    {
+        Assert.Equal("GIF89a", Encoding.ASCII.GetString(Win32Resource("GIF", 108), 0, 6));
+        Assert.Equal(new byte[] { 0xFF, 0xD8 }, Win32Resource("JPG", 109)[..2]);
+    }
+
+    /// <summary>Reads a resource of Receiver.dll's Win32 resource table by type and id, as res:// does.</summary>
+    private static byte[] Win32Resource(string type, int id)
+    {
+        using PEReader pe = new PEReader(File.OpenRead(typeof(CReceiver).Assembly.Location));
+        DirectoryEntry table = pe.PEHeaders.PEHeader.ResourceTableDirectory;
+        byte[] rsrc = pe.GetSectionData(table.RelativeVirtualAddress).GetContent(0, table.Size).ToArray();
+
+        // The offset that the entry of the directory at this offset names, for the first entry when name is null.
+        int Find(int directory, string name)
+        {
+            int count = BitConverter.ToUInt16(rsrc, directory + 12) + BitConverter.ToUInt16(rsrc, directory + 14);
+            for (int entry = directory + 16; entry < directory + 16 + 8 * count; entry += 8)
+            {
+                int key = BitConverter.ToInt32(rsrc, entry);
+                int text = key & 0x7fffffff;
+                string entryName = key < 0 ? Encoding.Unicode.GetString(rsrc, text + 2, 2 * BitConverter.ToUInt16(rsrc, text)) : key.ToString();
+                if (name == null || entryName == name)
+                {
+                    return BitConverter.ToInt32(rsrc, entry + 4) & 0x7fffffff;
+                }
+            }
+            throw new KeyNotFoundException(name);
+        }
+
+        int data = Find(Find(Find(0, type), id.ToString()), null);
+        return pe.GetSectionData(BitConverter.ToInt32(rsrc, data)).GetContent(0, BitConverter.ToInt32(rsrc, data + 4)).ToArray();
     }
 }
