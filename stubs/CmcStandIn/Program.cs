@@ -37,8 +37,9 @@ Thread frames = new Thread(() =>
             Console.WriteLine("msg " + msgid + " classroom=" + classroomOf + " session=" + sessionOf + " data=" + data);
         }
     }
-    catch (IOException)
+    catch (Exception)
     {
+        // The receiver, or the end of this stand-in's input, closed the connection.
     }
     Console.WriteLine("Receiver disconnected");
     Environment.Exit(0);
