@@ -144,6 +144,7 @@ public class MessageTests
         Assert.True(browser.Receiver.GetPopUp());
         Assert.True(browser.Receiver.GetDenyBrowsing());
         Assert.True(browser.Receiver.FindUrlFromList("http://b.com/x"));
+        Assert.False(browser.Receiver.FindUrlFromList("http://c.com/?b.com"));
         Assert.True(browser.Receiver.GetSettingsRefreshed());
         browser.Receiver.SetSettingsRefreshed(false);
         Assert.False(browser.Receiver.GetSettingsRefreshed());
