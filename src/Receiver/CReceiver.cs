@@ -828,14 +828,14 @@ namespace Receiver
 			
 			if(aURL != null && aURL != "")
 			{
+				// An entry counts only where it starts in the URL's scheme or host, not in its path, query or fragment.
+				int schemeEnd = aURL.IndexOf("://", StringComparison.Ordinal);
+				int pathStart = aURL.IndexOfAny(new char[] {'/', '?', '#'}, schemeEnd < 0 ? 0 : schemeEnd + 3);
 				for(int i = 0; i < BlockAllowedUrlList.Count; i++)
 				{
 					String tempUrl = BlockAllowedUrlList[i].ToString();
 					Trace.WriteLine("FindUrlFromList: " + tempUrl + "==" + aURL);
-					// An entry counts only where it starts in the URL's scheme or host, not in its path, query or fragment.
 					int found = aURL.IndexOf(tempUrl, StringComparison.Ordinal);
-					int schemeEnd = aURL.IndexOf("://", StringComparison.Ordinal);
-					int pathStart = aURL.IndexOfAny(new char[] {'/', '?', '#'}, schemeEnd < 0 ? 0 : schemeEnd + 3);
 					if(found >= 0 && (pathStart < 0 || found < pathStart))
 					{
 						return true;
