@@ -1,6 +1,6 @@
 using Xunit;
 
-/// <summary>Jobs J1 to J3, J12 and J13: the receiver and the console over the stub connection.</summary>
+/// <summary>The receiver and the console over the stub connection.</summary>
 public class ConnectionTests
 {
     [Fact]

@@ -8,7 +8,7 @@ using NFrameList;
 using Receiver;
 using Xunit;
 
-/// <summary>Jobs J14 to J17: message text, trace log, command list and frame list.</summary>
+/// <summary>Message text, trace log, command list and frame list.</summary>
 public class HelperTests
 {
     [Fact]

@@ -9,7 +9,7 @@ using System.Threading;
 using Receiver;
 using Xunit;
 
-/// <summary>Jobs J4 to J11: the console's messages as the connection hands them to the receiver.</summary>
+/// <summary>The console's messages as the connection hands them to the receiver.</summary>
 public class MessageTests
 {
     [Fact]
