@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Threading;
 
 /// <summary>
@@ -23,7 +22,7 @@ public class CFrame : IDisposable
 	/// Header comes before post data here, while CFrameList methods take post data first; callers
 	/// must keep the order straight.
 	/// </summary>
-	public CFrame(string aName, string aUrl, string aHeader, string aPostData, object inpDisp, [MarshalAs(UnmanagedType.U1)] bool IsCompleted)
+	public CFrame(string aName, string aUrl, string aHeader, string aPostData, object inpDisp, bool IsCompleted)
 	{
 		name = aName;
 		url = aUrl;
@@ -66,7 +65,6 @@ public class CFrame : IDisposable
 		return pDisp;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public bool GetCompletedStatus()
 	{
 		return frameCompleted;
@@ -118,7 +116,7 @@ public class CFrame : IDisposable
 		Monitor.Exit(this);
 	}
 
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+	protected virtual void Dispose(bool disposing)
 	{
 	}
 
@@ -126,6 +124,5 @@ public class CFrame : IDisposable
 	{
 		Dispose(true);
 		GC.SuppressFinalize(this);
-		GC.KeepAlive(this);
 	}
 }

@@ -2,7 +2,6 @@ namespace NBrowserTool;
 
 using System;
 using System.Diagnostics;
-using System.Runtime.InteropServices;
 using Logger;
 
 /// <summary>
@@ -34,7 +33,6 @@ public class CBrowserTool : IDisposable
         aMessage = aMessage.Replace("&SfO", "Ö");
         aMessage = aMessage.Replace("&Sso", "å");
         aMessage = aMessage.Replace("&SsO", "Å");
-        GC.KeepAlive(this);
         return aMessage;
     }
 
@@ -50,20 +48,18 @@ public class CBrowserTool : IDisposable
         aMessage = aMessage.Replace("Ö", "&SfO");
         aMessage = aMessage.Replace("å", "&Sso");
         aMessage = aMessage.Replace("Å", "&SsO");
-        GC.KeepAlive(this);
         return aMessage;
     }
 
     public void WriteLineTraceLog(BooleanSwitch logSwitch, string lineToWrite)
     {
         WriteLineToTraceLog(logSwitch.Enabled, lineToWrite);
-        GC.KeepAlive(this);
     }
 
     /// <summary>
     /// The log line is written only when switchEnabled is true; otherwise the call does nothing.
     /// </summary>
-    public void WriteLineToTraceLog([MarshalAs(UnmanagedType.U1)] bool switchEnabled, string messageToWrite)
+    public void WriteLineToTraceLog(bool switchEnabled, string messageToWrite)
     {
         if (switchEnabled)
         {
@@ -72,11 +68,9 @@ public class CBrowserTool : IDisposable
                 messageToWrite
             });
         }
-
-        GC.KeepAlive(this);
     }
 
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
     }
 
@@ -84,6 +78,5 @@ public class CBrowserTool : IDisposable
     {
         Dispose(true);
         GC.SuppressFinalize(this);
-        GC.KeepAlive(this);
     }
 }

@@ -2,7 +2,6 @@ namespace NCommandList;
 
 using System;
 using System.Collections;
-using System.Runtime.InteropServices;
 
 /// <summary>
 /// Keeps commands as strings; after Dispose the list is null, so AddCommand(string) and ClearList
@@ -38,7 +37,6 @@ public class CCommandList : IDisposable
     public void AddCommand(string aCommandWithParameter)
     {
         commandList.Add(aCommandWithParameter);
-        GC.KeepAlive(this);
     }
 
     public void AddCommand(string aCommand, string aParameter)
@@ -48,7 +46,6 @@ public class CCommandList : IDisposable
         // "=".
         value = value + aCommand + "=" + aParameter;
         commandList?.Add(value);
-        GC.KeepAlive(this);
     }
 
     public void AddCommandList(ArrayList aArrayList)
@@ -81,11 +78,10 @@ public class CCommandList : IDisposable
             result = num;
         }
 
-        GC.KeepAlive(this);
         return result;
     }
 
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if (disposing)
         {
@@ -97,6 +93,5 @@ public class CCommandList : IDisposable
     {
         Dispose(true);
         GC.SuppressFinalize(this);
-        GC.KeepAlive(this);
     }
 }

@@ -2,7 +2,6 @@ namespace NFrameList;
 
 using System;
 using System.Collections;
-using System.Runtime.InteropServices;
 
 /// <summary>
 /// Methods return -1, or "-1" for string getters, instead of throwing, so a caller can't tell a
@@ -86,7 +85,6 @@ public class CFrameList : IDisposable
                 return 0;
             }
 
-            GC.KeepAlive(this);
             return 0;
         }
         catch (Exception)
@@ -131,7 +129,6 @@ public class CFrameList : IDisposable
         try
         {
             string result = (frameList[aIndex] as CFrame).GetFrameName();
-            GC.KeepAlive(this);
             return result;
         }
         catch (Exception)
@@ -145,7 +142,6 @@ public class CFrameList : IDisposable
         try
         {
             string result = (frameList[aIndex] as CFrame).GetFrameUrl();
-            GC.KeepAlive(this);
             return result;
         }
         catch (Exception)
@@ -159,7 +155,6 @@ public class CFrameList : IDisposable
         try
         {
             string result = (frameList[aIndex] as CFrame).GetFrameHeader();
-            GC.KeepAlive(this);
             return result;
         }
         catch (Exception)
@@ -173,7 +168,6 @@ public class CFrameList : IDisposable
         try
         {
             string result = (frameList[aIndex] as CFrame).GetFramePostData();
-            GC.KeepAlive(this);
             return result;
         }
         catch (Exception)
@@ -187,7 +181,6 @@ public class CFrameList : IDisposable
         try
         {
             object result = (frameList[aIndex] as CFrame).GetFramepDisp();
-            GC.KeepAlive(this);
             return result;
         }
         catch (Exception)
@@ -204,7 +197,7 @@ public class CFrameList : IDisposable
         return frameList;
     }
 
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if (disposing)
         {
@@ -216,6 +209,5 @@ public class CFrameList : IDisposable
     {
         Dispose(true);
         GC.SuppressFinalize(this);
-        GC.KeepAlive(this);
     }
 }

@@ -85,7 +85,6 @@ namespace Receiver
 			EventHandlerGetBHOMode handler = GetBHOMode;
 			// With no handler attached, this returns 0, which is the ActiveX browser mode.
 			int mode = (handler != null) ? handler() : 0;
-			GC.KeepAlive(this);
 			return mode;
 		} //end RequestBHOMode
 
@@ -136,7 +135,6 @@ namespace Receiver
 			{			
 				WriteLog("CReceiver::Init() Exception: " + e.ToString());
 			}
-			GC.KeepAlive(this);	
 		} //end Init
 
 		public bool IsCMCConnection(ref string strDomain, ref string strWorkstationId)
@@ -186,7 +184,6 @@ namespace Receiver
 		{
 			this.Dispose(true);
 			GC.SuppressFinalize(this);
-			GC.KeepAlive(this);
 		}
 
 		//get incoming command
@@ -208,14 +205,12 @@ namespace Receiver
 					}
 				}
 			}
-			GC.KeepAlive(this);	
 			return command;
 		}//end ParseCMCCommand
 		
 		public void WriteLog(String aLogLine)
 		{
 			LoggerClient.Log.LogInformation("Receiver", aLogLine);
-			GC.KeepAlive(this);	
 		}//end WriteLog
 
 		
@@ -242,7 +237,6 @@ namespace Receiver
 					}
 				} 
 			}
-			GC.KeepAlive(this);	
 			return value;
 		}//end ParseCMCValue
 
@@ -271,7 +265,6 @@ namespace Receiver
 			aMessage = aMessage.Replace ("Ö", "&SfO");
 			aMessage = aMessage.Replace ("å", "&Sso");
 			aMessage = aMessage.Replace ("Å", "&SsO");
-			GC.KeepAlive(this);	
 			return aMessage;
 		}//end RemoveScandicLetters
 		
@@ -286,7 +279,6 @@ namespace Receiver
 			aMessage = aMessage.Replace ("&SfO", "Ö");
 			aMessage = aMessage.Replace ("&Sso", "å");
 			aMessage = aMessage.Replace ("&SsO", "Å");
-			GC.KeepAlive(this);	
 			return aMessage;
 		}//end AddScandicLetters
 
@@ -759,7 +751,6 @@ namespace Receiver
 			html += "</body>";
 			html += "</html>";
 			
-			GC.KeepAlive(this);	
 			return html;
 		} //end GetDenyBrowsingPageContent
 		
@@ -818,7 +809,6 @@ namespace Receiver
 			html += "</body>";
 			html += "</html>";
 			
-			GC.KeepAlive(this);	
 			return html;
 		} //end GetAllowedHtml
 		
@@ -842,7 +832,6 @@ namespace Receiver
 					}
 				}
 			}
-			GC.KeepAlive(this);	
 			return false;
 		}//end FindUrlFromList
 		
@@ -860,7 +849,6 @@ namespace Receiver
 		{
 			bool value = blockPopUp;
 			WriteLog("GetPopUp() " + value);
-			GC.KeepAlive(this);	
 			return blockPopUp;
 		}//get PopUp
 		
@@ -885,7 +873,6 @@ namespace Receiver
 					ghEvent(aLocationURL, aLocationName, aPostData, aHeaders, false);
 				}
 			}
-			GC.KeepAlive(this);	
 			return 0;
 		} //end RequestFrames
 		
