@@ -61,7 +61,7 @@ public class CFrameList : IDisposable
                 {
                     // CompareTo uses culture-sensitive comparison, and a frame with a null name
                     // throws here, so the call returns -1.
-                    if ((frameList[i] as CFrame).GetFrameName().ToString().CompareTo(aFrameName) == 0)
+                    if ((frameList[i] as CFrame).GetFrameName().CompareTo(aFrameName) == 0)
                     {
                         // The replaced frame loses its pDisp and goes back to not completed,
                         // because UpdateFrame gets null.

@@ -167,7 +167,7 @@ namespace Receiver
 
 			// Runs once, 10 s after Init. If no SETTINGREQUEST has stored the classroom and
 			// session by then, a student browser is closed. An ActiveX browser is left open.
-			Thread.Sleep((int)10000);
+			Thread.Sleep(10000);
 
 			if ((oClassroom == null) || (oSession == null)) {
 				if (RequestBHOMode() == BROWSER_MODE_STUDENTBROWSER) {
@@ -344,7 +344,7 @@ namespace Receiver
 					// deserialization.
 					case MSG_SETTINGREQUEST:
 						// Snooze 100 ms before sending SETTINGREQUEST to TM, to allow completion of connection routines...
-						System.Threading.Thread.Sleep((int)100);
+						System.Threading.Thread.Sleep(100);
 						WriteLog("ReceiveMessage: Start command received. Saving classroom and session objects.");
 						// The stored classroom and session are passed back with every SendCommand.
 						// ConnectionTimer also checks them to decide whether the connection ever
@@ -453,8 +453,8 @@ namespace Receiver
 					// MessageArray includes commands and values (Command = Value)
 					for(short i = 0; i < MessageArray.Count; i++)
 					{
-						command = ParseCMCCommand((MessageArray[i]).ToString());
-						value = ParseCMCValue((MessageArray[i]).ToString());
+						command = ParseCMCCommand(MessageArray[i].ToString());
+						value = ParseCMCValue(MessageArray[i].ToString());
 						WriteLog("MessageArray command: " + command + "=" + value);
 						if(command.CompareTo("LOADFRAMES") ==0)
 						{
@@ -631,12 +631,12 @@ namespace Receiver
 							if(value.CompareTo("1") == 0)
 							{
 								WriteLog("Set show Toolbar");
-								SetToolBarEventHandler?.Invoke((int) 1);
+								SetToolBarEventHandler?.Invoke(1);
 							}
 							else
 							{
 								WriteLog("Set hide Toolbar");
-								SetToolBarEventHandler?.Invoke((int) 0);
+								SetToolBarEventHandler?.Invoke(0);
 							}
 						} 
 						else if(command.CompareTo("CLOSE") == 0)
