@@ -63,10 +63,7 @@ public class CBrowserTool : IDisposable
     {
         if (switchEnabled)
         {
-            Logger.LoggerClient.Log.LogInformation("Receiver", new string[1]
-            {
-                messageToWrite
-            });
+            Logger.LoggerClient.Log.LogInformation("Receiver", messageToWrite);
         }
     }
 

@@ -41,10 +41,9 @@ public class CCommandList : IDisposable
 
     public void AddCommand(string aCommand, string aParameter)
     {
-        string value = "";
         // With "Go" and "home" this stores "Go=home"; an empty parameter still leaves the trailing
         // "=".
-        value = value + aCommand + "=" + aParameter;
+        string value = aCommand + "=" + aParameter;
         commandList?.Add(value);
     }
 
@@ -69,13 +68,11 @@ public class CCommandList : IDisposable
         try
         {
             commandList.Clear();
-            int num = 0;
-            result = num;
+            result = 0;
         }
         catch (Exception)
         {
-            int num = -1;
-            result = num;
+            result = -1;
         }
 
         return result;

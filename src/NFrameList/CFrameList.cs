@@ -54,7 +54,6 @@ public class CFrameList : IDisposable
     {
         try
         {
-            bool flag = false;
             if (Count() > 0)
             {
                 for (int i = 0; i < Count(); i++)
@@ -66,26 +65,18 @@ public class CFrameList : IDisposable
                         // The replaced frame loses its pDisp and goes back to not completed,
                         // because UpdateFrame gets null.
                         UpdateFrame((short)i, aFrameName, aFrameUrl, aPostData, aHeader, null);
-                        flag = true;
                         return 0;
                     }
                 }
 
-                if (!flag)
-                {
-                    CFrame value = new CFrame(aFrameName, aFrameUrl, aHeader, aPostData, null, false);
-                    frameList.Add(value);
-                    return 0;
-                }
+                frameList.Add(new CFrame(aFrameName, aFrameUrl, aHeader, aPostData, null, false));
+                return 0;
             }
             else
             {
-                CFrame value = new CFrame(aFrameName, aFrameUrl, aHeader, aPostData, null, false);
-                frameList.Add(value);
+                frameList.Add(new CFrame(aFrameName, aFrameUrl, aHeader, aPostData, null, false));
                 return 0;
             }
-
-            return 0;
         }
         catch (Exception)
         {
@@ -101,8 +92,7 @@ public class CFrameList : IDisposable
     {
         try
         {
-            CFrame value = new CFrame(aFrameName, aFrameUrl, aHeader, aPostData, inpDisp, false);
-            frameList[aIndex] = value;
+            frameList[aIndex] = new CFrame(aFrameName, aFrameUrl, aHeader, aPostData, inpDisp, false);
             return 0;
         }
         catch (Exception)
@@ -128,8 +118,7 @@ public class CFrameList : IDisposable
     {
         try
         {
-            string result = (frameList[aIndex] as CFrame).GetFrameName();
-            return result;
+            return (frameList[aIndex] as CFrame).GetFrameName();
         }
         catch (Exception)
         {
@@ -141,8 +130,7 @@ public class CFrameList : IDisposable
     {
         try
         {
-            string result = (frameList[aIndex] as CFrame).GetFrameUrl();
-            return result;
+            return (frameList[aIndex] as CFrame).GetFrameUrl();
         }
         catch (Exception)
         {
@@ -154,8 +142,7 @@ public class CFrameList : IDisposable
     {
         try
         {
-            string result = (frameList[aIndex] as CFrame).GetFrameHeader();
-            return result;
+            return (frameList[aIndex] as CFrame).GetFrameHeader();
         }
         catch (Exception)
         {
@@ -167,8 +154,7 @@ public class CFrameList : IDisposable
     {
         try
         {
-            string result = (frameList[aIndex] as CFrame).GetFramePostData();
-            return result;
+            return (frameList[aIndex] as CFrame).GetFramePostData();
         }
         catch (Exception)
         {
@@ -180,8 +166,7 @@ public class CFrameList : IDisposable
     {
         try
         {
-            object result = (frameList[aIndex] as CFrame).GetFramepDisp();
-            return result;
+            return (frameList[aIndex] as CFrame).GetFramepDisp();
         }
         catch (Exception)
         {

@@ -84,8 +84,7 @@ namespace Receiver
 		{
 			EventHandlerGetBHOMode handler = GetBHOMode;
 			// With no handler attached, this returns 0, which is the ActiveX browser mode.
-			int mode = (handler != null) ? handler() : 0;
-			return mode;
+			return (handler != null) ? handler() : 0;
 		} //end RequestBHOMode
 
 		public void Init(string strUrlParameters)
@@ -107,9 +106,8 @@ namespace Receiver
 			browserTool = new CBrowserTool();
 
 			// Thread for checking CMC connection state.
-			Thread myThread = new Thread(new ThreadStart(ConnectionTimer));
-			thread = myThread;
-			myThread.Start();
+			thread = new Thread(new ThreadStart(ConnectionTimer));
+			thread.Start();
 			
 			WriteLog("CMC connection NOT alive, Connecting to CMC");
 			this.cmcConnection = ExternalAppUtilConnection.GetExtAppConnection(ExtUtilConnectionCommons.ConnectionType.CONNECTION_WINSOCK, this) as AppSideExtAppUtilConnection;
@@ -151,10 +149,9 @@ namespace Receiver
 				// Unsubscribing before Stop means no message is handled while the connection is
 				// being torn down. Exceptions are swallowed. After this, cmcConnection is null.
 				this.cmcConnection.eventReceiveMessage -= new AppSideExtAppUtilConnection.HandlerReceiveMessage(ReceiveMessageEvent);
-				AppSideExtAppUtilConnection appSideExtAppUtilConnection = this.cmcConnection;
-				if (appSideExtAppUtilConnection != null)
+				if (this.cmcConnection != null)
 				{
-					appSideExtAppUtilConnection.Stop(MSG_INTERNALBROWSERLOAD, null, null);
+					this.cmcConnection.Stop(MSG_INTERNALBROWSERLOAD, null, null);
 				}
 				this.cmcConnection = null;
 			}
@@ -458,10 +455,8 @@ namespace Receiver
 						WriteLog("MessageArray command: " + command + "=" + value);
 						if(command.CompareTo("LOADFRAMES") ==0)
 						{
-							var isNull = (frameList == null) ? true : false;
-							WriteLog("frameList == NULL: " + isNull.ToString());
-							var count = frameList.Count();
-							WriteLog("frameList.Count(): " + count.ToString());
+							WriteLog("frameList == NULL: " + (frameList == null));
+							WriteLog("frameList.Count(): " + frameList.Count());
 							WriteLog("StopNavigation(), frames to load:");
 
 							StopNavigation?.Invoke();
@@ -485,16 +480,14 @@ namespace Receiver
 								// "refresh" navigation used by REFRESH and UPDATELIST, with reset
 								// false.
 								this.settingsRefreshed = true;
-								String aLocationName = "";
-								GoToFrameEventHandler?.Invoke("refresh", aLocationName, aLocationName, aLocationName, false);
+								GoToFrameEventHandler?.Invoke("refresh", "", "", "", false);
 							}
 						}
 						else if(command.CompareTo("REFRESH") ==0)
 						{
 							WriteLog("Refresh command, GoToFrameEventHandler(REFRESH_LOWER_STR, EMPTY_STR, EMPTY_STR, EMPTY_STR)");
 							this.settingsRefreshed = true;
-							String aLocationName = "";
-							GoToFrameEventHandler?.Invoke("refresh", aLocationName, aLocationName, aLocationName, false);
+							GoToFrameEventHandler?.Invoke("refresh", "", "", "", false);
 						} 
 						else if(command.CompareTo("SETBLOCKPOPUP") == 0)
 						{
@@ -601,8 +594,7 @@ namespace Receiver
 							// The target URL also becomes the current home page before the browser
 							// navigates to it with reset true.
 							ChangeHomePage?.Invoke(value);
-							String aLocationName = "";
-							GoToFrameEventHandler?.Invoke(value, aLocationName, aLocationName, aLocationName, true);
+							GoToFrameEventHandler?.Invoke(value, "", "", "", true);
 						}
 						else if(command.CompareTo("UPDATELIST") == 0)
 						{
@@ -622,8 +614,7 @@ namespace Receiver
 								WriteLog("Block/Allowed list items: " + BlockAllowedUrlList[j].ToString());
 							}
 							this.settingsRefreshed = true;
-							String aLocationName = "";
-							GoToFrameEventHandler?.Invoke("refresh", aLocationName, aLocationName, aLocationName, false);
+							GoToFrameEventHandler?.Invoke("refresh", "", "", "", false);
 						}
 						else if(command.CompareTo("SETSHOWTOOLBAR") == 0)
 						{
@@ -650,13 +641,12 @@ namespace Receiver
 							{
 								WriteLog("Set deny browsing true");
 								this.denyBrowsing = true;
-								String aLocationName = "";
 								// Denying browsing blanks the page only when the student is not
 								// following the teacher's view. Lifting the denial goes home only
 								// if browsing was actually denied before.
 								if(followMode == 0)
 								{
-									GoToFrameEventHandler?.Invoke( "about:blank", aLocationName, aLocationName, aLocationName, false);
+									GoToFrameEventHandler?.Invoke( "about:blank", "", "", "", false);
 								}
 							}
 							else
@@ -678,8 +668,7 @@ namespace Receiver
 								// Unlike DENYBROWSING, this also turns follow mode off and always
 								// blanks the page. Clearing it does not navigate home.
 								this.followMode = 0;
-								String aLocationName = "";
-								GoToFrameEventHandler?.Invoke( "about:blank", aLocationName, aLocationName, aLocationName, false);
+								GoToFrameEventHandler?.Invoke( "about:blank", "", "", "", false);
 								
 							}
 							else
@@ -847,8 +836,7 @@ namespace Receiver
 		
 		public bool GetPopUp()
 		{
-			bool value = blockPopUp;
-			WriteLog("GetPopUp() " + value);
+			WriteLog("GetPopUp() " + blockPopUp);
 			return blockPopUp;
 		}//get PopUp
 		
@@ -862,16 +850,7 @@ namespace Receiver
 			{
 				this.frameCounter = this.frameCounter + 1;
 				WriteLog("RequestFrames() URL: " + frameList.GetFrameURL(newCounter) + " FrameName: " + frameList.GetFrameName(newCounter));
-				EventHandlerGoToFrame ghEvent = this.GoToFrameEventHandler;
-				if (ghEvent != null)
-				{
-					String aHeaders, aPostData, aLocationName, aLocationURL;
-					aHeaders = frameList.GetFrameHeader(newCounter);
-					aPostData = frameList.GetFramePostData(newCounter);
-					aLocationName = frameList.GetFrameName(newCounter);
-					aLocationURL = frameList.GetFrameURL( newCounter );
-					ghEvent(aLocationURL, aLocationName, aPostData, aHeaders, false);
-				}
+				GoToFrameEventHandler?.Invoke(frameList.GetFrameURL(newCounter), frameList.GetFrameName(newCounter), frameList.GetFramePostData(newCounter), frameList.GetFrameHeader(newCounter), false);
 			}
 			return 0;
 		} //end RequestFrames
