@@ -84,7 +84,7 @@ namespace Receiver
 		{
 			EventHandlerGetBHOMode handler = GetBHOMode;
 			// With no handler attached, this returns 0, which is the ActiveX browser mode.
-			return (handler != null) ? handler() : 0;
+			return (handler != null) ? handler() : BROWSER_MODE_ACTIVEXBROWSER;
 		} //end RequestBHOMode
 
 		public void Init(string strUrlParameters)
