@@ -367,7 +367,7 @@ namespace Receiver
 
 				// Create our decoder object.
 				Encoding decoder = Encoding.UTF8;
-				String messageArray = null;
+				String messageText = null;
 				
 				String command = "";
 				String value = "";
@@ -410,24 +410,24 @@ namespace Receiver
 				}
 				catch (SerializationException)
 				{
-					messageArray = decoder.GetString (bData);		
-					messageArray = AddScandicLetters(messageArray);
-					WriteLog("CMCOnDataReceived: Received data is not serialised. Message: " + messageArray);
-					if(messageArray.Length > 0)
+					messageText = decoder.GetString (bData);		
+					messageText = AddScandicLetters(messageText);
+					WriteLog("CMCOnDataReceived: Received data is not serialised. Message: " + messageText);
+					if(messageText.Length > 0)
 					{
 						short i = 0;
-						while(i < messageArray.Length)
+						while(i < messageText.Length)
 						{
-							strDataBuffer = strDataBuffer + messageArray.Substring(i, 1);
+							strDataBuffer = strDataBuffer + messageText.Substring(i, 1);
 							// The i>1 guard keeps i-2 in range. Substring(0, Length-3) strips the
 							// "_|_" just collected.
 							if(i>1)
 							{
-								if(messageArray.Substring(i, 1).CompareTo("_")==0)
+								if(messageText.Substring(i, 1).CompareTo("_")==0)
 								{	
-									if(messageArray.Substring(i-1, 1).CompareTo("|")==0)
+									if(messageText.Substring(i-1, 1).CompareTo("|")==0)
 									{
-										if(messageArray.Substring(i-2, 1).CompareTo("_")==0)
+										if(messageText.Substring(i-2, 1).CompareTo("_")==0)
 										{
 											MessageArray.Add(strDataBuffer.Substring(0, strDataBuffer.Length-3).Trim());
 											strDataBuffer = "";
